@@ -6,7 +6,7 @@ using System.Linq;
 using System.Linq.Expressions;
 
 using System.Data.Entity;
-using System.Data.Objects;
+using System.Data.Entity.Core.Objects;
 
 namespace BrineBex.Infrastructure.RepositoryFramework.EntityFrameworkPOCO
 {

@@ -1,7 +1,7 @@
 #region Using
 using System;
 using System.Linq;
-using System.Data.Objects;
+using System.Data.Entity.Core.Objects;
 using System.Linq.Expressions;
 using System.Collections.Generic;
 using System.Data;
