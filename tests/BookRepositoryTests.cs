@@ -34,7 +34,7 @@ namespace Tests
         {
             using (var books = new BookRepository(NewContext()))
             {
-                Assert.Equal("War and Peace", books.FindByKey(2).Title);
+                Assert.Equal("War and Peace", books.FindByKey(2)?.Title);
                 Assert.Null(books.FindByKey(99));
             }
         }
@@ -54,6 +54,8 @@ namespace Tests
                     other.SaveChanges();
                 }
                 Assert.Equal("1,2,5", Keys(thick));
+                Assert.Contains("WHERE", sql.ToString());
+                sql.Clear();
                 Assert.Equal("3,4", Keys(thin));
                 Assert.Contains("WHERE", sql.ToString());
             }
@@ -64,8 +66,8 @@ namespace Tests
         {
             using (var books = new BookRepository(NewContext()))
             {
-                Assert.Equal(2, books.FindOne(new PagesAtLeast(1000)).ID);
-                Assert.Equal(3, books.FindOne(b => b.Title == "The Nose").ID);
+                Assert.Equal(2, books.FindOne(new PagesAtLeast(1000))?.ID);
+                Assert.Equal(3, books.FindOne(b => b.Title == "The Nose")?.ID);
                 Assert.Null(books.FindOne(new PagesAtLeast(5000)));
                 Assert.Null(books.FindOne(b => b.Pages > 5000));
                 Assert.Throws<InvalidOperationException>(() => books.FindOne(new PagesAtLeast(300)));

@@ -34,7 +34,7 @@ namespace Tests
         {
             using (var notes = new NoteRepository(NewContext()))
             {
-                Assert.Equal("pay rent", notes.FindByKey(2).Text);
+                Assert.Equal("pay rent", notes.FindByKey(2)?.Text);
                 Assert.Null(notes.FindByKey(99));
             }
         }
@@ -54,6 +54,8 @@ namespace Tests
                     other.SaveChanges();
                 }
                 Assert.Equal("2,3,5", Keys(urgent));
+                Assert.Contains("WHERE", sql.ToString());
+                sql.Clear();
                 Assert.Equal("1,4", Keys(calm));
                 Assert.Contains("WHERE", sql.ToString());
             }
@@ -64,8 +66,8 @@ namespace Tests
         {
             using (var notes = new NoteRepository(NewContext()))
             {
-                Assert.Equal(2, notes.FindOne(new PriorityAtLeast(9)).ID);
-                Assert.Equal(4, notes.FindOne(n => n.Text == "read").ID);
+                Assert.Equal(2, notes.FindOne(new PriorityAtLeast(9))?.ID);
+                Assert.Equal(4, notes.FindOne(n => n.Text == "read")?.ID);
                 Assert.Null(notes.FindOne(new PriorityAtLeast(10)));
                 Assert.Null(notes.FindOne(n => n.Priority > 10));
                 Assert.Throws<InvalidOperationException>(() => notes.FindOne(new PriorityAtLeast(5)));
