@@ -302,10 +302,10 @@ namespace BrineBex.Infrastructure.RepositoryFramework.EntityFrameworkPOCO
             if (specificationPar == null) throw new ArgumentNullException("Неинициализированный объект для хранения спецификации");
 
             // Формируем выборку сущностей по условию для дальнейшего цикла удаления
-            var entitySet = new List<TSource>(this.GetQuery().Where(specificationPar.IsSatisfied).AsParallel().AsEnumerable());
+            var entitiesToBeDeleted = new List<TSource>(this.GetQuery().Where(specificationPar.IsSatisfied).AsParallel().AsEnumerable());
 
             // Проход по всем удаляемым сущностям в параллельном режиме
-            foreach (var entity in entitySet.AsParallel())
+            foreach (var entity in entitiesToBeDeleted.AsParallel())
             {
                 // Сообщаем контексту соединения о том, что объект нужно удалить
                 this.objectContext.Entry(entity).State = EntityState.Deleted;
@@ -323,10 +323,10 @@ namespace BrineBex.Infrastructure.RepositoryFramework.EntityFrameworkPOCO
             if (predicatePar == null) throw new ArgumentNullException("Неинициализированный объект для хранения условия");
 
             // Формируем выборку сущностей по условию для дальнейшего цикла удаления
-            var entitySet = this.GetQuery().Where(predicatePar).AsParallel().AsEnumerable().ToList();
+            var entitiesToBeDeleted = this.GetQuery().Where(predicatePar).AsParallel().AsEnumerable().ToList();
 
             // Проход по всем удаляемым сущностям в параллельном режиме
-            foreach (var entity in entitySet.AsParallel())
+            foreach (var entity in entitiesToBeDeleted.AsParallel())
             {
                 // Сообщаем контексту соединения о том, что объект нужно удалить
                 this.objectContext.Entry(entity).State = EntityState.Deleted;
